@@ -303,7 +303,7 @@ namespace GameExplorerLite
                 Margin = new Thickness(4, 6, 4, 0)
             };
             label.Inlines.Add(new System.Windows.Documents.Run((game.IsFavorite ? "★ " : "") + game.Name));
-            label.SetResourceReference(TextBlock.ForegroundProperty, "TextBrush");
+            label.SetResourceReference(TextBlock.ForegroundProperty, "TitleBrush");
 
             var info = new TextBlock
             {
@@ -313,7 +313,7 @@ namespace GameExplorerLite
                 TextWrapping = TextWrapping.Wrap,
                 Margin = new Thickness(4, 0, 4, 6)
             };
-            info.SetResourceReference(TextBlock.ForegroundProperty, "MutedBrush");
+            info.SetResourceReference(TextBlock.ForegroundProperty, "InfoBrush");
 
             var stack = new StackPanel();
             stack.Children.Add(visual);
@@ -362,7 +362,7 @@ namespace GameExplorerLite
             BackgroundImage.Opacity = Math.Clamp(opacity, 0, 1);
         }
 
-        private static BitmapImage LoadBitmap(string path, int decodeWidth = 0)
+        internal static BitmapImage LoadBitmap(string path, int decodeWidth = 0)
         {
             try
             {
@@ -856,7 +856,7 @@ namespace GameExplorerLite
             if (Selected == null) return;
             var item = Selected;
             var win = new UrlEditWindow(Settings.OrderedCategories(), item.Name, item.Path, item.Category,
-                                        urlEditable: true, isLocal: IsLocalFile(item.Path)) { Owner = this };
+                                        edit: true, isFile: IsLocalFile(item.Path)) { Owner = this };
             if (win.ShowDialog() != true) return;
             if (UrlExists(win.ResultUrl, item))
             {
