@@ -99,7 +99,15 @@ namespace GameExplorerLite
                 if (File.Exists(DataFile))
                     Games = JsonSerializer.Deserialize<List<GameItem>>(File.ReadAllText(DataFile)) ?? new List<GameItem>();
             }
-            catch { Games = new List<GameItem>(); }
+            catch (Exception ex)
+            {
+                // Unlesbare Liste nicht still überschreiben: vor dem nächsten Speichern daneben aufheben und melden
+                Games = new List<GameItem>();
+                string copy = DataFile + ".bak";
+                try { File.Copy(DataFile, copy, true); } catch { copy = DataFile; }
+                MessageBox.Show(Loc.F("Die Linkliste konnte nicht gelesen werden:\n{0}\n\nDie bisherige Liste bleibt erhalten in:\n{1}", ex.Message, copy),
+                    "URL & Videos Manager by Taltelio Calnovel", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void SaveGames()
@@ -956,8 +964,8 @@ namespace GameExplorerLite
             if (Selected == null) return;
             Selected.IsFavorite = !Selected.IsFavorite;
             SaveGames();
-            RefreshList(SearchBox.Text);
-            FavButton.Content = Loc.T(Selected.IsFavorite ? "★ Aus Favoriten entfernen" : "☆ Zu Favoriten");
+            RefreshList(SearchBox.Text);             // bei „nur Favoriten“ kann die Auswahl hier wegfallen
+            FavButton.Content = Loc.T(Selected?.IsFavorite == true ? "★ Aus Favoriten entfernen" : "☆ Zu Favoriten");
         }
 
         private void FavFilter_Click(object sender, RoutedEventArgs e)

@@ -591,7 +591,7 @@ public partial class SettingsWindow : Window
     {
         bgColor = "#1F1230";
         panelColor = "#191919";
-        textColor = "#000000";
+        textColor = "";                 // automatisch: lesbar auf der dunklen Standardfläche
         buttonBack = "";
         catHeadColor = "";
         RefreshCategoryHeadRow();

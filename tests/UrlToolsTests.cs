@@ -38,6 +38,9 @@ public class UrlToolsTests
     [InlineData("https://teams.microsoft.com", "Arbeit & Büro")]    // erste passende Rubrik gewinnt
     [InlineData("https://www.apple.com/music/", "Video & Musik")]    // auch der Pfad zählt
     [InlineData("http://127.0.0.1:8080", "Server & Netzwerk")]       // IP-Adresse
+    [InlineData("https://www.netflix.com", "Video & Musik")]         // „x.com“ nur als eigener Host
+    [InlineData("https://www.xbox.com", "Spiele")]
+    [InlineData("https://x.com/home", "Soziale Medien")]
     [InlineData("https://www.beispiel.de", "")]                      // kein klarer Hinweis
     [InlineData("keine adresse", "")]
     public void CategoryIsGuessedOnlyOnClearHints(string url, string expected) =>

@@ -39,7 +39,7 @@ public class AppSettings
     public string CategoryHeadColor { get; set; } = "";
     public Dictionary<string, string> CategoryColors { get; set; } = new();
     public string ButtonBackColor { get; set; } = "";
-    public string TextColor { get; set; } = "#000000";
+    public string TextColor { get; set; } = "";
     public string PanelColor { get; set; } = "#191919";
     public string ImageFit { get; set; } = "Auto";
     public List<string> VisibleCategories { get; set; } = new(Rubriken.All);

@@ -319,6 +319,7 @@ public static class Loc
         {"Die Suche ist fehlgeschlagen (Internetverbindung?). Du kannst stattdessen die Google-Bildersuche nutzen.", "The search failed (internet connection?). You can use the Google image search instead."},
         {"Bitte zuerst ein Bild aus der Liste anklicken.", "Please click an image in the list first."},
         {"Speichern fehlgeschlagen: ", "Saving failed: "},
+        {"Die Linkliste konnte nicht gelesen werden:\n{0}\n\nDie bisherige Liste bleibt erhalten in:\n{1}", "The link list could not be read:\n{0}\n\nThe previous list is kept in:\n{1}"},
         {"Im Browser: Bild mit Rechtsklick → „Bild kopieren“, dann hier auf „Aus Zwischenablage“ klicken.", "In the browser: right-click the image → “Copy image”, then click “From clipboard” here."},
         {"Browser konnte nicht geöffnet werden: ", "The browser could not be opened: "},
         {"Bild wird geladen …", "Loading image …"},

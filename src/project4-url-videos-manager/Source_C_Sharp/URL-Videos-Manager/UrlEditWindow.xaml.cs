@@ -127,7 +127,7 @@ public static class UrlTools
         ("Server & Netzwerk", new[] { "localhost", "router", "fritz.box", "fritz.", "synology", "qnap",
             "proxmox", "unifi", "pfsense", "opnsense", "truenas", "vmware", "esxi", "nextcloud", "pihole",
             "portainer", ".local", ".lan", "speedport" }),
-        ("Soziale Medien", new[] { "facebook", "instagram", "twitter", "x.com", "linkedin", "tiktok", "reddit",
+        ("Soziale Medien", new[] { "facebook", "instagram", "twitter", "/x.com", ".x.com", "linkedin", "tiktok", "reddit",
             "pinterest", "xing.", "whatsapp", "telegram", "discord", "mastodon", "snapchat", "threads.net" }),
         ("Video & Musik", new[] { "youtube", "youtu.be", "netflix", "spotify", "twitch", "vimeo", "disneyplus",
             "primevideo", "soundcloud", "deezer", "dazn", "joyn", "mediathek", "zdf.de", "apple.com/music", "tidal" }),
@@ -155,7 +155,7 @@ public static class UrlTools
     public static string GuessCategory(string url)        // conservative: only on clear hints
     {
         if (!Uri.TryCreate(url, UriKind.Absolute, out Uri? u)) return "";
-        string full = (u.Host + u.AbsolutePath).ToLowerInvariant();
+        string full = ("/" + u.Host + u.AbsolutePath).ToLowerInvariant();   // "/" marks the host start: "/x.com" ≠ netflix.com
         if (System.Net.IPAddress.TryParse(u.Host.Trim('[', ']'), out _)) return "Server & Netzwerk";
         foreach (var (category, hints) in CategoryHints)
             if (hints.Any(h => full.Contains(h, StringComparison.Ordinal))) return category;
