@@ -244,8 +244,8 @@ namespace GameExplorerLite
                 && App.TryParseColor(Settings.CategoryHeadColor, out var hc))
                 titleBrush = new SolidColorBrush(hc);
             if (catKey != null && Settings.CategoryColors != null
-                && Settings.CategoryColors.TryGetValue(catKey, out string cat)
-                && App.TryParseColor(cat, out var cc))
+                && Settings.CategoryColors.TryGetValue(catKey, out string catColor)
+                && App.TryParseColor(catColor, out var cc))
                 titleBrush = new SolidColorBrush(cc);
             FullPanel.Children.Add(new TextBlock
             {
@@ -694,12 +694,12 @@ namespace GameExplorerLite
                     return dest;
                 }
 
-                var se = zip.GetEntry("links.json")
+                var linksEntry = zip.GetEntry("links.json")
                          ?? throw new InvalidDataException("Das ist keine gültige Sicherung (links.json fehlt).");
-                var games = JsonSerializer.Deserialize<List<GameItem>>(ReadEntry(se)) ?? new List<GameItem>();
-                var ee = zip.GetEntry("settings.json");
-                var settings = ee == null ? new AppSettings()
-                               : (JsonSerializer.Deserialize<AppSettings>(ReadEntry(ee)) ?? new AppSettings());
+                var games = JsonSerializer.Deserialize<List<GameItem>>(ReadEntry(linksEntry)) ?? new List<GameItem>();
+                var settingsEntry = zip.GetEntry("settings.json");
+                var settings = settingsEntry == null ? new AppSettings()
+                               : (JsonSerializer.Deserialize<AppSettings>(ReadEntry(settingsEntry)) ?? new AppSettings());
                 foreach (var g in games) g.Image = ExtractImage(g.Image);
                 settings.BackgroundImage = ExtractImage(settings.BackgroundImage);
                 Games = games;

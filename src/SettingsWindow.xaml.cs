@@ -286,12 +286,12 @@ public partial class SettingsWindow : Window
             var label = new TextBlock { Text = Loc.T(labels[i]), Margin = new Thickness(0, 8, 0, 4) };
             label.SetResourceReference(TextBlock.ForegroundProperty, "MutedBrush");
             RoleHost.Children.Add(label);
-            var hex = new TextBox { Width = 82, Height = 28, MaxLength = 7,
+            var hexBox = new TextBox { Width = 82, Height = 28, MaxLength = 7,
                 VerticalContentAlignment = VerticalAlignment.Center, ToolTip = Loc.T("Leer = wie die Schriftfarbe oben") };
-            hex.TextChanged += (_, _) =>
+            hexBox.TextChanged += (_, _) =>
             {
                 if (updatingText) return;
-                var t = hex.Text.Trim();
+                var t = hexBox.Text.Trim();
                 if (t.Length == 0 || t == "#") roleColors[index] = "";
                 else if (App.TryParseColor(t, out var c)) roleColors[index] = $"#{c.R:X2}{c.G:X2}{c.B:X2}";
                 else return;
@@ -299,12 +299,12 @@ public partial class SettingsWindow : Window
                 PreviewTheme();
             };
             var row = new WrapPanel();
-            foreach (var hex2 in TextPresets)
+            foreach (var hex in TextPresets)
             {
                 var sw = new Border { Width = 26, Height = 26, Margin = new Thickness(0, 0, 6, 4),
                     CornerRadius = new CornerRadius(6), BorderThickness = new Thickness(2),
-                    Cursor = System.Windows.Input.Cursors.Hand, Tag = hex2 };
-                if (hex2.Length == 0)
+                    Cursor = System.Windows.Input.Cursors.Hand, Tag = hex };
+                if (hex.Length == 0)
                 {
                     sw.Background = new media.SolidColorBrush(media.Color.FromRgb(0x2A, 0x2A, 0x2A));
                     sw.ToolTip = Loc.T("Automatisch");
@@ -312,8 +312,8 @@ public partial class SettingsWindow : Window
                         Foreground = media.Brushes.White, HorizontalAlignment = HorizontalAlignment.Center,
                         VerticalAlignment = VerticalAlignment.Center };
                 }
-                else { App.TryParseColor(hex2, out var fill); sw.Background = new media.SolidColorBrush(fill); sw.ToolTip = hex2; }
-                var chosen = hex2;
+                else { App.TryParseColor(hex, out var fill); sw.Background = new media.SolidColorBrush(fill); sw.ToolTip = hex; }
+                var chosen = hex;
                 sw.MouseLeftButtonDown += (_, _) =>
                 {
                     roleColors[index] = chosen;
@@ -323,12 +323,12 @@ public partial class SettingsWindow : Window
                 row.Children.Add(sw);
             }
             var block = new DockPanel();
-            DockPanel.SetDock(hex, Dock.Right);
-            block.Children.Add(hex);
+            DockPanel.SetDock(hexBox, Dock.Right);
+            block.Children.Add(hexBox);
             block.Children.Add(row);
             RoleHost.Children.Add(block);
             roleSwatches[i] = row;
-            roleHex[i] = hex;
+            roleHex[i] = hexBox;
         }
         RefreshRoleControls();
     }

@@ -170,7 +170,7 @@ public static class UrlTools
         | System.Text.RegularExpressions.RegexOptions.Singleline
         | System.Text.RegularExpressions.RegexOptions.Compiled);
 
-    public static List<(string Name, string Url, string Category)> ParseBookmarks(string html)
+    public static List<(string Name, string Url, string Folder)> ParseBookmarks(string html)
     {
         var result = new List<(string, string, string)>();
         var folders = new Stack<string>();
